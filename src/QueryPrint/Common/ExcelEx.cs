@@ -18,7 +18,7 @@ namespace ExcelEx
 		//--------------------------------------------------
 		// メンバー変数定義
 		//--------------------------------------------------
-		private object xlsApplication = null;
+		protected object xlsApplication = null;
 		private object xlsBooks = null;
 
 		//--------------------------------------------------
@@ -117,7 +117,7 @@ namespace ExcelEx
 			this.xlsApplication = null;
 		}
 
-		private static void ReleaseComObject(object target)
+		protected virtual void ReleaseComObject(object target)
 		{
 			try
 			{
@@ -395,11 +395,11 @@ namespace ExcelEx
 		/// <remarks>ブックを閉じる</remarks>
 		public void Close()
 		{
-			this.XlsApplication.GetType().InvokeMember(
+			this.Workbooks.GetType().InvokeMember(
 				"Close",
 				BindingFlags.InvokeMethod,
 				null,
-				this.XlsApplication,
+				this.Workbooks,
 				null);
 		}
 

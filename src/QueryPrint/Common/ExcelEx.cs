@@ -62,7 +62,7 @@ namespace ExcelEx
 		{
 			set
 			{
-				object[] parameters = new object[1];
+				object[] parameters = new object[PARAM_NUM_01];
 				parameters[0] = value;
 				this.XlsApplication.GetType().InvokeMember(
 					"DisplayAlerts",
@@ -78,7 +78,7 @@ namespace ExcelEx
 		{
             set
             {
-				object[] parameters = new object[1];
+				object[] parameters = new object[PARAM_NUM_01];
 				parameters[0] = value;
 				this.XlsApplication.GetType().InvokeMember(
 					"Visible",
@@ -134,7 +134,7 @@ namespace ExcelEx
 
 		private object GetBook(int nIndex)
 		{
-			object[] parameters = new object[1];
+			object[] parameters = new object[PARAM_NUM_01];
 			parameters[0] = nIndex;
 
 			return this.Workbooks.GetType().InvokeMember(
@@ -157,7 +157,7 @@ namespace ExcelEx
 
 		private object GetSheet(object sheets, int nIndex)
 		{
-			object[] parameters = new object[1];
+			object[] parameters = new object[PARAM_NUM_01];
 			parameters[0] = nIndex;
 
 			return sheets.GetType().InvokeMember(
@@ -170,7 +170,7 @@ namespace ExcelEx
 
 		private object GetSheet(object sheets, string sheetName)
 		{
-			object[] parameters = new object[1];
+			object[] parameters = new object[PARAM_NUM_01];
 			parameters[0] = sheetName;
 
 			return sheets.GetType().InvokeMember(
@@ -183,7 +183,7 @@ namespace ExcelEx
 
 		private object GetRange(object sheet, string range)
 		{
-			object[] parameters = new object[2];
+			object[] parameters = new object[PARAM_NUM_02];
 			parameters[0] = range;
 			parameters[1] = System.Type.Missing;
 
@@ -245,7 +245,7 @@ namespace ExcelEx
 
 		private object GetCell(object cells, int row, int column)
 		{
-			object[] parameters = new object[2];
+			object[] parameters = new object[PARAM_NUM_02];
 			parameters[0] = row;
 			parameters[1] = column;
 
@@ -269,7 +269,7 @@ namespace ExcelEx
 
 		private void SetCellText(object cell, string value)
 		{
-			object[] parameters = new object[1];
+			object[] parameters = new object[PARAM_NUM_01];
 			parameters[0] = value;
 
 			cell.GetType().InvokeMember(

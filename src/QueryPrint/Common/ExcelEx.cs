@@ -44,16 +44,12 @@ namespace ExcelEx
 		{
 			get
 			{
-				Object strResult;
-
-				strResult = this.XlsApplication.GetType().InvokeMember(
+				return this.XlsApplication.GetType().InvokeMember(
 					"Version",
 					BindingFlags.GetProperty,
 					null,
 					this.XlsApplication,
-					null);
-
-				return strResult.ToString();
+					null).ToString();
 			}
 		}
 
@@ -456,9 +452,7 @@ namespace ExcelEx
 				sheet = GetSheet(sheets, sheetName);
 				cells = GetCells(sheet);
 				cell = GetCell(cells, row, column);
-				object result = GetCellText(cell);
-
-				return result.ToString();
+				return GetCellText(cell).ToString();
 			}
 			finally
 			{
@@ -596,9 +590,7 @@ namespace ExcelEx
 				book = GetBook( bookIndex );
 				sheets = GetSheets( book );
 				sheet = GetSheet( sheets, nIndex );
-				string strSheetName = GetSheetName( sheet );
-
-				return strSheetName;
+				return GetSheetName( sheet );
 			}
 			finally
 			{
@@ -618,7 +610,6 @@ namespace ExcelEx
 			object book = null;
 			object sheets = null;
 			object sheet = null;
-			object ranges = null;
 			object r = null;
 			try
 			{
@@ -637,7 +628,6 @@ namespace ExcelEx
 			finally
 			{
 				ReleaseComObject(r);
-				ReleaseComObject(ranges);
 				ReleaseComObject(sheet);
 				ReleaseComObject(sheets);
 				ReleaseComObject(book);
